@@ -1,0 +1,271 @@
+using System;
+using System.Collections;
+using System.Reflection;
+
+namespace Grove.ORM
+{
+    internal struct Subset
+    {
+        internal Type Type;
+        internal string Filter;
+
+        public Subset(Type type, string filter)
+        {
+            this.Type = type;
+            this.Filter = filter;
+        }
+
+        public Subset(Type type)
+            : this(type, string.Empty)
+        {
+        }
+    }
+
+    internal class FilterParser
+    {
+        static FilterParser()
+        {
+            keywords = new string[4];
+            keywords[0] = "!=";	// NOT Equals
+            keywords[1] = "==";// Equal
+            keywords[2] = "&&";// AND
+            keywords[3] = "||";// OR
+
+            sqlkeys = new string[4];
+            sqlkeys[0] = "<>";
+            sqlkeys[1] = "=";
+            sqlkeys[2] = "AND";
+            sqlkeys[3] = "OR";
+        }
+
+        private FilterParser()
+        {
+        }
+
+        public static string EnsureFilterAvailable2(string filter, ArrayList subsets, QueryParser parser)
+        {
+            foreach (Subset subset in subsets)
+            {
+                string subsetFilter = "";
+                TypeInfo typeInfo = new TypeInfo(subset.Type);
+                foreach (ColumnInfo ci in typeInfo.Columns)
+                {
+                    Type objType = subset.Type;
+                    string originalSubsetFilter = subset.Filter;
+
+                    subsetFilter = objType.Name + "." + ci.PropertyName;
+
+                    int start = 0;
+                    while (start >= 0 && start < filter.Length)
+                    {
+                        string findstr = subsetFilter + ".Contains";
+
+                        start = filter.IndexOf(findstr, start);
+                        if (start < 0)
+                            break;
+                        start += findstr.Length;
+
+                        int s = start;
+                        int count = 0;
+                        while (s >= 0 && s < filter.Length)
+                        {
+                            s = filter.IndexOf("'", s);
+                            if (s < 0)
+                                break;
+
+                            s++;
+                            count++;
+                        }
+
+                        if (count % 2 == 0)
+                        {
+                            string cmdText = "";
+                            if (parser.ValidateIsRelationQuery(objType))
+                                cmdText = parser.GetRelationQueryString(objType, ci.PropertyName);
+                            else
+                                cmdText = parser.GetSingleQueryString(objType, ci.PropertyName);
+
+                            bool haveNot = true;
+
+                            if ((start - findstr.Length) > 0 && filter.Substring(start - findstr.Length - 1, 1) == "!")
+                            {
+                                haveNot = false;
+                                filter = filter.Remove(start - findstr.Length - 1, 1);
+                                filter = filter.Insert(start - findstr.Length - 1, " ");
+                            }
+
+                            if (filter.Substring(start, 1) == "(")
+                            {
+                                int end = filter.IndexOf(")", start + 6);
+                                if (end >= 0)
+                                {
+                                    string sql = filter.Substring(start + 1, end - start - 1);
+                                    filter = filter.Remove(start - findstr.Length, end - (start - findstr.Length) + 1);
+                                    cmdText = " IN (" + cmdText + ")";
+                                    if (!haveNot)
+                                        cmdText = cmdText.Insert(0, " NOT");
+                                    //assemble filter 
+                                    if (originalSubsetFilter != null && originalSubsetFilter != "")
+                                    {
+                                        originalSubsetFilter = ConvertPropertyToColumn(objType, originalSubsetFilter);
+                                        cmdText = cmdText.Insert(cmdText.Length - 1, " WHERE " + originalSubsetFilter);
+                                    }
+                                    filter = filter.Insert(start - findstr.Length, sql + cmdText);
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+
+            return filter;
+        }
+
+        public static string EnsureFilterAvailable(string Filter, ArrayList _coll, ArrayList collTypes, QueryParser parser)
+        {
+            for (int k = 0; k < _coll.Count; k++)
+            {
+                string str = _coll[k].ToString();
+                int index = str.IndexOf(",");
+                string filter = null;
+                if (index >= 3)
+                {
+                    filter = str.Substring(index + 1);
+                    str = str.Substring(0, index);
+                }
+                Type objType = (Type)collTypes[k];
+                string[] splits = str.Split(new char[] { '.' }, 2);
+
+                int start = 0;
+                while (start >= 0 && start < Filter.Length)
+                {
+                    string findstr = str + ".Contains";
+
+                    start = Filter.IndexOf(findstr, start);
+                    if (start < 0)
+                        break;
+                    string sql = "";
+                    if (parser.ValidateIsRelationQuery(objType))
+                        sql = parser.GetRelationQueryString(objType, splits[1]);
+                    else
+                        sql = parser.GetSingleQueryString(objType, splits[1]);
+                    start += findstr.Length;
+
+                    int s = start;
+                    int count = 0;
+                    while (s >= 0 && s < Filter.Length)
+                    {
+                        s = Filter.IndexOf("'", s);
+                        if (s < 0)
+                            break;
+
+                        s++;
+                        count++;
+                    }
+
+                    if (count % 2 == 0)
+                    {
+                        bool haveNot = true;
+
+                        if ((start - findstr.Length) > 0 && Filter.Substring(start - findstr.Length - 1, 1) == "!")
+                        {
+                            haveNot = false;
+                            Filter = Filter.Remove(start - findstr.Length - 1, 1);
+                            Filter = Filter.Insert(start - findstr.Length - 1, " ");
+                        }
+
+                        if (Filter.Substring(start, 1) == "(")
+                        {
+                            int end = Filter.IndexOf(")", start + 6);
+                            if (end >= 0)
+                            {
+                                string key = Filter.Substring(start + 1, end - start - 1);
+                                Filter = Filter.Remove(start - findstr.Length, end - (start - findstr.Length) + 1);
+                                sql = " IN (" + sql + ")";
+                                if (!haveNot)
+                                    sql = sql.Insert(0, " NOT");
+                                //assemble filter 
+                                if (filter != null && filter != "")
+                                {
+                                    filter = ConvertPropertyToColumn(objType, filter);
+                                    sql = sql.Insert(sql.Length - 1, " WHERE " + filter);
+                                }
+                                Filter = Filter.Insert(start - findstr.Length, key + sql);
+                            }
+                        }
+                    }
+                }
+            }
+            return Filter;
+        }
+
+        public static string ConvertPropertyToColumn(Type objType, string filter)
+        {
+            PropertyInfo[] infos = objType.GetProperties(BindingFlags.Instance | BindingFlags.Public);
+            for (int j = 0; j < infos.Length; j++)
+            {
+                BaseFieldAttribute[] attr = (BaseFieldAttribute[])infos[j].GetCustomAttributes(typeof(BaseFieldAttribute), true);
+                if (attr.Length > 0)
+                {
+                    string prop = "this." + infos[j].Name;
+                    string prop2 = objType.Name + "." + infos[j].Name;
+                    string col = "";
+                    if (attr[0].TableName != null)
+                        col = SqlEntityParser.ValidateSqlIdentifier(attr[0].TableName + "." + attr[0].ColumnName);
+                    else
+                        col = SqlEntityParser.ValidateSqlIdentifier(attr[0].ColumnName);
+                    if (col != null && col != "")
+                        if (filter.IndexOf("'") > -1)
+                        {
+                            filter = ReplaceProperties(filter, prop, col);
+                            filter = ReplaceProperties(filter, prop2, col);
+                        }
+                        else
+                        {
+                            filter = filter.Replace(prop, col);
+                            filter = filter.Replace(prop2, col);
+                        }
+                }
+            }
+
+            for (int i = 0; i < keywords.Length; i++)
+                filter = ReplaceProperties(filter, keywords[i], sqlkeys[i]);
+
+            return filter;
+        }
+
+        private static string ReplaceProperties(string filter, string propertyName, string fieldName)
+        {
+            int start = 0;
+            while (start >= 0 && start < filter.Length)
+            {
+                start = filter.IndexOf(propertyName, start);
+                if (start < 0)
+                    break;
+                start += propertyName.Length;
+
+                int s = start;
+                int count = 0;
+                while (s >= 0 && s < filter.Length)
+                {
+                    s = filter.IndexOf("'", s);
+                    if (s < 0)
+                        break;
+
+                    s++;
+                    count++;
+                }
+
+                if (count % 2 == 0)
+                {
+                    filter = filter.Remove(start - propertyName.Length, propertyName.Length);
+                    filter = filter.Insert(start - propertyName.Length, fieldName);
+                }
+            }
+            return filter;
+        }
+
+        private static string[] keywords;
+        private static string[] sqlkeys;
+    }
+}

@@ -1,0 +1,124 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+
+#region SqlDbOperator
+namespace Grove.Sql
+{
+	/// <summary>
+	/// summary of the Sql server DbOperator class
+	/// </summary>
+	class SqlDbOperator : DbOperatorFactory
+	{
+		public SqlDbOperator(string connectionString) : base(connectionString) 
+		{
+			// Records the provider type so that EntityDbBase can choose a matching parameter
+			// cache.
+			DBType=DataBaseType.SqlClient;
+		}
+		
+		protected override IDbConnection CreateConnection()
+		{
+			// Opened immediately; the base class caches the open connection.
+			SqlConnection conn = new SqlConnection(ConnectionString);
+			conn.Open();
+			return conn;
+		}
+		protected override IDbCommand CreateCommand(string cmdText)
+		{
+			// Uses the shared connection, and enlists in the pending transaction if one exists.
+			SqlCommand cmd = new SqlCommand(cmdText, (SqlConnection)Connection);
+			if(IsStoredProcedure)
+				cmd.CommandType=CommandType.StoredProcedure;
+			if(_tran != null)
+				cmd.Transaction = (SqlTransaction)_tran;
+			if(Parameters.Count>0)
+			{
+				SqlParameter SqlP;
+				// Each parameter is rebuilt as a SqlParameter carrying name, value, direction and
+				// DbType; size, precision and scale are not copied.
+				foreach(IDataParameter param in Parameters)
+				{
+					SqlP=new SqlParameter(param.ParameterName, param.Value);
+					SqlP.Direction=param.Direction;
+					SqlP.DbType=param.DbType;
+					cmd.Parameters.Add(SqlP);
+				}
+			}
+			return cmd;
+			
+		}
+		
+		/// <summary>
+		///  With non query return value Instance of executive SQL sentence updated result set
+		/// for specified connection of the Instance to read data
+		/// </summary>
+		/// <param name="cmdText">SQL command</param>
+		/// <param name="list">
+		/// Instance of field entity name
+		/// </param>
+		/// <param name="tableName"> length name  of the mappings</param>
+		/// <returns>datastream</returns>
+		public override  int ExecDataSet(string cmdText,EntityData entity,string tableName)
+		{
+			int r = 0;
+			try 
+			{
+				IDbCommand cmd = CreateCommand(cmdText);
+				// The adapter receives an already-open connection, so Fill leaves it open.
+				SqlDataAdapter oda = new SqlDataAdapter((SqlCommand)cmd);
+				
+				if(tableName!=null)
+					r=oda.Fill(entity,tableName);
+				else
+					r=oda.Fill(entity);
+				return r;
+			} 
+			catch(Exception exp) 
+			{
+				throw ExceptionManager.DbOperator_CannotAvailablyExecute(exp , cmdText); 
+			} 
+		}
+
+		/// <summary>
+		/// With non query return value Instance of executive SQL sentence return changed result set
+		/// </summary>
+		/// <param name="cmdText">SQL command</param>
+		/// <param name="startRecord">Start record</param>
+		/// <param name="maxRecord">Top count</param>
+		/// <param name="entity">
+		/// Instance of field entity name
+		/// </param>
+		/// <param name="tableName"> length name  of the mappings</param>
+		/// <returns>instance of DataSet</returns>
+		public override int ExecDataSet(string cmdText,EntityData entity,int startRecord,int maxRecord,string tableName)
+		{
+			int rows = 0;
+			
+			try 
+			{
+				IDbCommand cmd = CreateCommand(cmdText);
+				SqlDataAdapter oda = new SqlDataAdapter((SqlCommand)cmd);
+				// A fresh table is added when there is no name or the set is empty, and its
+				// generated name becomes the fill target. A given name is thus replaced whenever
+				// the set is empty.
+				if(tableName == null || entity.Tables.Count==0)
+				{
+					entity.Tables.Add();
+					tableName=entity.CurrentTable.TableName;
+				}
+				// startRecord is zero-based. For example 20 and 10 fill rows 21 to 30 of the
+				// result, and the skipped rows are still read from the server.
+				rows=oda.Fill(entity,startRecord,maxRecord,tableName);
+				
+				return rows;
+			} 
+			catch(Exception exp) 
+			{
+				throw ExceptionManager.DbOperator_CannotAvailablyExecute(exp , cmdText);
+			}
+		}
+
+	}
+}
+#endregion
