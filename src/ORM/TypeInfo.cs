@@ -124,9 +124,8 @@ namespace Grove.ORM
 
             foreach (IDataParameter parameter in paramterList)
             {
-                // Unlike insert, a null property value is assigned as-is rather than replaced with
-                // DBNull.
-                parameter.Value = TypeHelper.GetPropertyValue(o, parameter.ParameterName.Substring(1));
+                // As in insert, a null property value is sent as DBNull.
+                parameter.Value = TypeHelper.GetPropertyValue(o, parameter.ParameterName.Substring(1)) ?? DBNull.Value;
             }
 
             return cmd;
@@ -140,7 +139,7 @@ namespace Grove.ORM
 
             foreach (IDataParameter parameter in paramterList)
             {
-                parameter.Value = TypeHelper.GetPropertyValue(o, parameter.ParameterName.Substring(1));
+                parameter.Value = TypeHelper.GetPropertyValue(o, parameter.ParameterName.Substring(1)) ?? DBNull.Value;
             }
 
             return cmd;
@@ -162,7 +161,7 @@ namespace Grove.ORM
 
             foreach (IDataParameter parameter in paramterList)
             {
-                parameter.Value = TypeHelper.GetPropertyValue(o, parameter.ParameterName.Substring(1));
+                parameter.Value = TypeHelper.GetPropertyValue(o, parameter.ParameterName.Substring(1)) ?? DBNull.Value;
             }
 
             return cmd;

@@ -86,7 +86,7 @@ namespace Grove.Sql
 		/// </summary>
 		private bool  CanClose = true;
 		/// <summary>
-		/// Stays true once set; every later command on this instance is sent as a stored procedure.
+		/// Stays as set for every later command; EntityDbBase sets it from each entry's CommandType.
 		/// </summary>
 		private bool  _isStoredProcedure=false;
 

@@ -210,10 +210,7 @@ namespace Grove.Sql
 			if(entry.Parameters!=null && entry.Parameters.Count>0)
 				db.Parameters=entry.Parameters;
 			
-			// Never reset to false, so a text entry run after a stored procedure on the same
-			// operator is sent as a procedure.
-			if(entry.CommandType==CommandType.StoredProcedure) 
-				db.IsStoredProcedure=true;
+			db.IsStoredProcedure=entry.CommandType==CommandType.StoredProcedure;
 
 			// A maxRecord of 0 or less means no paging, and the whole result is filled.
 			if(maxRecord>0)
@@ -257,8 +254,7 @@ namespace Grove.Sql
 					{
 						db.Parameters=entry.Parameters;
 					}
-					if(entry.CommandType==CommandType.StoredProcedure) 
-						db.IsStoredProcedure=true;
+					db.IsStoredProcedure=entry.CommandType==CommandType.StoredProcedure;
 					i=db.ExecNonQuery(entry.CommandText);
 			return i;
 		}
@@ -289,8 +285,7 @@ namespace Grove.Sql
 						db.Parameters=entry.Parameters;
 					}
 
-					if(entry.CommandType==CommandType.StoredProcedure) 
-						db.IsStoredProcedure=true;
+					db.IsStoredProcedure=entry.CommandType==CommandType.StoredProcedure;
 
 					obj= db.ExecScalar(entry.CommandText);
 					

@@ -98,10 +98,9 @@ namespace Grove.Sql
 				IDbCommand cmd = CreateCommand(cmdText);
 				OdbcDataAdapter oda = new OdbcDataAdapter((OdbcCommand)cmd);
 
-				// A fresh table is added when there is no name or the set is empty, and its
-				// generated name becomes the fill target. A given name is thus replaced whenever
-				// the set is empty.
-				if(tableName == null || entity.Tables.Count==0)
+				// A fresh table is added when no name is given, and its generated name becomes
+				// the fill target.
+				if(tableName == null)
 				{
 					entity.Tables.Add();
 					tableName=entity.CurrentTable.TableName;

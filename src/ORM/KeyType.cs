@@ -1,0 +1,11 @@
+namespace Grove.ORM
+{
+    /// <summary>
+    /// Simple is an identity key, left out of INSERT; Unique is a key the caller assigns
+    /// </summary>
+    public enum KeyType
+    {
+        Simple,
+        Unique
+    }
+}
