@@ -19,7 +19,6 @@ namespace Grove.ORM
         public string ColumnName
         {
             get { return columnName; }
-            set { columnName = value; }
         }
 
         public string TableName

@@ -18,7 +18,6 @@ namespace Grove.ORM
         public string TableName
         {
             get { return tableName; }
-            set { tableName = value; }
         }
     }
 }

@@ -23,12 +23,10 @@ namespace Grove.ORM
         internal string TabelName
         {
             get { return tableName; }
-            set { tableName = value; }
         }
         internal string SourceTableName
         {
             get { return sourceTableName; }
-            set { sourceTableName = value; }
         }
         internal string TabelAlias
         {

@@ -18,12 +18,10 @@ namespace Grove.ORM
         internal string FieldName
         {
             get { return fieldName; }
-            set { fieldName = value; }
         }
         internal string SourceFieldName
         {
             get { return sourceFieldName; }
-            set { sourceFieldName = value; }
         }
         internal CompareOption Compare
         {

@@ -21,13 +21,11 @@ namespace Grove.ORM
         public string FieldName
         {
             get { return fieldName; }
-            set { fieldName = value; }
         }
 
         public string SourceFieldName
         {
             get { return sourceFieldName; }
-            set { sourceFieldName = value; }
         }
 
         public CompareOption Compare

@@ -26,7 +26,6 @@ namespace Grove.ORM
         public string TableName
         {
             get { return tableName; }
-            set { tableName = value; }
         }
 
         public string TableAlias
@@ -38,7 +37,6 @@ namespace Grove.ORM
         public string SourceTableName
         {
             get { return sourceTableName; }
-            set { sourceTableName = value; }
         }
 
         public string SourceTableAlias

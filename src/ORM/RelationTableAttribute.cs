@@ -21,13 +21,11 @@ namespace Grove.ORM
         public string ResultTableName
         {
             get { return resultTableName; }
-            set { resultTableName = value; }
         }
 
         public string BeginWithTable
         {
             get { return beginWithTable; }
-            set { beginWithTable = value; }
         }
 
         public string BeginWithTableAlias

@@ -7,8 +7,6 @@ namespace Grove.Sql
 	/// </summary>
 	public class EntityData : DataSet
 	{
-		public EntityData() {}
-
 		/// <summary>
 		/// Get the last table of Tables, or null when there is none
 		/// </summary>
