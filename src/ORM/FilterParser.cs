@@ -96,7 +96,7 @@ namespace Grove.ORM
 
                             if (filter.Substring(start, 1) == "(")
                             {
-                                int end = filter.IndexOf(")", start + 6);
+                                int end = filter.IndexOf(")", start + 1);
                                 if (end >= 0)
                                 {
                                     string sql = filter.Substring(start + 1, end - start - 1);
@@ -176,7 +176,7 @@ namespace Grove.ORM
 
                         if (Filter.Substring(start, 1) == "(")
                         {
-                            int end = Filter.IndexOf(")", start + 6);
+                            int end = Filter.IndexOf(")", start + 1);
                             if (end >= 0)
                             {
                                 string key = Filter.Substring(start + 1, end - start - 1);
@@ -222,8 +222,8 @@ namespace Grove.ORM
                         }
                         else
                         {
-                            filter = filter.Replace(prop, col);
-                            filter = filter.Replace(prop2, col);
+                            filter = ReplaceProperties(filter, prop, col);
+                            filter = ReplaceProperties(filter, prop2, col);
                         }
                 }
             }
@@ -256,13 +256,19 @@ namespace Grove.ORM
                     count++;
                 }
 
-                if (count % 2 == 0)
+                // A match followed by a letter, digit or underscore is the start of a longer name.
+                if (count % 2 == 0 && !(start < filter.Length && IsNamePart(propertyName[propertyName.Length - 1]) && IsNamePart(filter[start])))
                 {
                     filter = filter.Remove(start - propertyName.Length, propertyName.Length);
                     filter = filter.Insert(start - propertyName.Length, fieldName);
                 }
             }
             return filter;
+        }
+
+        private static bool IsNamePart(char c)
+        {
+            return char.IsLetterOrDigit(c) || c == '_';
         }
 
         private static string[] keywords;

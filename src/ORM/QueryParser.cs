@@ -389,7 +389,7 @@ namespace Grove.ORM
                 p = "0-null";
             key = "RelationTableQuery:" + CandidateKeys + Candidates.Count + ":" + Coll.Count + ":" + Distinction + ":" + objType + ":(" + p + ")";
             if (!QueryCache.ContainsKey(key))
-                QueryCache.Add(key, GetRelationBaseSQLString(objType, property));
+                QueryCache[key] = GetRelationBaseSQLString(objType, property);
             filter = (string)QueryCache[key];
 
             return filter;
@@ -408,7 +408,7 @@ namespace Grove.ORM
                 p = "0-null";
             key = "DataTableQuery:" + CandidateKeys + Candidates.Count + ":" + Coll.Count + ":" + Distinction + ":" + objType + ":(" + p + ")";
             if (!QueryCache.ContainsKey(key))
-                QueryCache.Add(key, GetSingleBaseSQLString(objType, property));
+                QueryCache[key] = GetSingleBaseSQLString(objType, property);
             filter = (string)QueryCache[key];
 
             return filter;

@@ -151,9 +151,9 @@ namespace Grove.Sql
 		/// <returns>System.Data.IDbTransaction</returns>
 		public IDbTransaction BeginTranscation()
 		{
-			// Only one transaction per instance; a second call returns the existing one and
-			// ignores any new isolation level.
-			if(_tran == null)
+			// Only one open transaction per instance; a second call returns the open one and
+			// ignores any new isolation level. A finished one has no connection and is replaced.
+			if(_tran == null || _tran.Connection == null)
 				_tran = Connection.BeginTransaction();
 			return _tran;
 		}
@@ -168,7 +168,7 @@ namespace Grove.Sql
 		public IDbTransaction BeginTranscation(IsolationLevel il) 
 		{
 			// If a transaction is already open, the requested isolation level is not applied.
-			if(_tran == null) 
+			if(_tran == null || _tran.Connection == null) 
 				_tran = Connection.BeginTransaction(il);
 			return _tran; 
 		}

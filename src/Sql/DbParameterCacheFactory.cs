@@ -10,8 +10,9 @@ namespace Grove.Sql
 	internal abstract class DbParameterCacheFactory : IDbParameterCache
 	{
 		/// <summary>
-		/// A single process-wide cache is shared by every provider and instance. It is keyed by
-		/// command text for SQL, and by connection string plus name for stored procedures.
+		/// A single process-wide cache is shared by every instance. It is keyed by provider plus
+		/// command text for SQL, and by connection string plus name for stored procedures. Callers
+		/// get copies of the cached parameters, never the cached objects.
 		/// </summary>
 		static Hashtable cache = Hashtable.Synchronized(new Hashtable());
 		
@@ -68,15 +69,13 @@ namespace Grove.Sql
 		public ArrayList GetParameters(string commandText, object[] values)
 		{
 			ArrayList  p;
-			string hashKey=commandText;		
-			// ContainsKey and Add are separate steps, so two threads that miss at once can both
-			// reach Add; the second Add throws on the duplicate key.
+			string hashKey=GetType().Name + ":" + commandText;		
 			if(cache.ContainsKey(hashKey))
 				p=(ArrayList)((ArrayList)cache[hashKey]).Clone();
 			else
 			{
 				p=GetSqlParameters(commandText);
-				cache.Add(hashKey,p.Clone());
+				cache[hashKey]=p.Clone();
 			}
 			
 			// values must have exactly one entry per placeholder found, in textual order; a null
@@ -89,6 +88,7 @@ namespace Grove.Sql
 				// Nulls are written back into the caller's array as DBNull.
 				if(values[i]==null)
 					values[i] = DBNull.Value;
+				p[i]=((ICloneable)p[i]).Clone();
 				((IDataParameter)p[i]).Value=values[i];
 			}
 			return p;
@@ -112,7 +112,7 @@ namespace Grove.Sql
 			else
 			{
 				p=GetSpParameters(spName,connectionString);
-				cache.Add(hashKey,p.Clone());
+				cache[hashKey]=p.Clone();
 			}
 			
 			if (p.Count!=values.Length) 
@@ -122,6 +122,7 @@ namespace Grove.Sql
 			{
 				if(values[i]==null)
 					values[i] = DBNull.Value;
+				p[i]=((ICloneable)p[i]).Clone();
 				((IDataParameter)p[i]).Value=values[i];
 			}
 			return p;

@@ -1,6 +1,7 @@
 using System;
 using System.Web;
 using System.Data;
+using System.Collections;
 
 namespace Grove.Sql
 {
@@ -82,8 +83,8 @@ namespace Grove.Sql
 		/// </summary>
 		public void Commit()
 		{
-			// Does nothing without a transaction. The transaction is kept afterwards, so later
-			// commands still get it until Dispose.
+			// Does nothing without a transaction. Later commands run outside the finished
+			// transaction until another one begins.
 			if(tran!=null)
 				tran.Commit();
 		}
@@ -195,20 +196,22 @@ namespace Grove.Sql
 			DbSqlEntry entry=SqlEntries[entryName];
 		    EntityData ds=new EntityData();
 
+			ArrayList parameters=entry.Parameters;
 			if(values!=null)
 			{
-				// Derived parameters are stored on the shared entry, so later calls without values
-				// reuse the last values given.
+				// Derived parameters belong to this call only; the shared entry keeps its own.
 				if(entry.CommandType==CommandType.Text)
-					entry.Parameters=dpc.GetParameters(entry.CommandText,values);
+					parameters=dpc.GetParameters(entry.CommandText,values);
 				else
-					entry.Parameters=dpc.GetParameters(entry.CommandText,values,db.ConnectionString);	
+					parameters=dpc.GetParameters(entry.CommandText,values,db.ConnectionString);	
 			}
 
-			// Empty lists are not assigned, so the operator keeps any parameters from its previous
-			// command.
-			if(entry.Parameters!=null && entry.Parameters.Count>0)
-				db.Parameters=entry.Parameters;
+			// Without parameters the operator gets an empty list, so none of its previous
+			// command's parameters are sent.
+			if(parameters!=null && parameters.Count>0)
+				db.Parameters=parameters;
+			else
+				db.Parameters=new ArrayList();
 			
 			db.IsStoredProcedure=entry.CommandType==CommandType.StoredProcedure;
 
@@ -240,19 +243,23 @@ namespace Grove.Sql
 		{
 			int i=-1;
 			DbSqlEntry entry=SqlEntries[entryName];
-					// Same preparation as execQuery: parameters persist on the entry and on the
-					// operator across calls.
+					// Same preparation as execQuery.
+					ArrayList parameters=entry.Parameters;
 					if(values!=null)
 					{
 						if(entry.CommandType==CommandType.Text)
-							entry.Parameters=dpc.GetParameters(entry.CommandText,values);
+							parameters=dpc.GetParameters(entry.CommandText,values);
 						else
-							entry.Parameters=dpc.GetParameters(entry.CommandText,values,db.ConnectionString);	
+							parameters=dpc.GetParameters(entry.CommandText,values,db.ConnectionString);	
 					}
 
-					if(entry.Parameters!=null && entry.Parameters.Count>0)
+					if(parameters!=null && parameters.Count>0)
 					{
-						db.Parameters=entry.Parameters;
+						db.Parameters=parameters;
+					}
+					else
+					{
+						db.Parameters=new ArrayList();
 					}
 					db.IsStoredProcedure=entry.CommandType==CommandType.StoredProcedure;
 					i=db.ExecNonQuery(entry.CommandText);
@@ -270,19 +277,23 @@ namespace Grove.Sql
 			object obj=null;
 
 			DbSqlEntry entry=SqlEntries[entryName];
-					// Same preparation as execQuery: parameters persist on the entry and on the
-					// operator across calls.
+					// Same preparation as execQuery.
+					ArrayList parameters=entry.Parameters;
 					if(values!=null)
 					{
 						if(entry.CommandType==CommandType.Text)
-							entry.Parameters=dpc.GetParameters(entry.CommandText,values);
+							parameters=dpc.GetParameters(entry.CommandText,values);
 						else
-							entry.Parameters=dpc.GetParameters(entry.CommandText,values,db.ConnectionString);	
+							parameters=dpc.GetParameters(entry.CommandText,values,db.ConnectionString);	
 					}
 
-					if(entry.Parameters!=null && entry.Parameters.Count>0)
+					if(parameters!=null && parameters.Count>0)
 					{
-						db.Parameters=entry.Parameters;
+						db.Parameters=parameters;
+					}
+					else
+					{
+						db.Parameters=new ArrayList();
 					}
 
 					db.IsStoredProcedure=entry.CommandType==CommandType.StoredProcedure;

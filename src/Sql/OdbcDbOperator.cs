@@ -31,7 +31,7 @@ namespace Grove.Sql
 			OdbcCommand cmd = new OdbcCommand(cmdText, (OdbcConnection)Connection);
 			if(IsStoredProcedure)
 				cmd.CommandType=CommandType.StoredProcedure;
-			if(_tran != null)
+			if(_tran != null && _tran.Connection != null)
 				cmd.Transaction = (OdbcTransaction)_tran;
 			if(Parameters.Count>0)
 			{

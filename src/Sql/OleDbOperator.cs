@@ -30,7 +30,7 @@ namespace Grove.Sql
 			OleDbCommand cmd = new OleDbCommand(cmdText, (OleDbConnection)Connection);
 			if(IsStoredProcedure)
 				cmd.CommandType=CommandType.StoredProcedure;
-			if(_tran != null)
+			if(_tran != null && _tran.Connection != null)
 				cmd.Transaction = (OleDbTransaction)_tran;
 			if(Parameters.Count>0)
 			{

@@ -30,7 +30,7 @@ namespace Grove.Sql
 			SqlCommand cmd = new SqlCommand(cmdText, (SqlConnection)Connection);
 			if(IsStoredProcedure)
 				cmd.CommandType=CommandType.StoredProcedure;
-			if(_tran != null)
+			if(_tran != null && _tran.Connection != null)
 				cmd.Transaction = (SqlTransaction)_tran;
 			if(Parameters.Count>0)
 			{

@@ -23,23 +23,31 @@ namespace Grove.Sql
 			// the text.
 			commandText += " ";
 				
-			while(commandText.Length > 0)
+			// Two characters or fewer hold no name; a lone "@" before the trailing space ends the
+			// scan here.
+			while(commandText.Length > 2)
 			{	
 
-				// Scans for each "@", then reads up to the next space, comma or closing
-				// parenthesis. For example "where a=@x and b=@y" yields "@x" and "@y". Repeated
-				// names produce repeated entries.
+				// Scans for each "@", then reads up to the next white space, comma, semicolon or
+				// closing parenthesis. For example "where a=@x and b=@y" yields "@x" and "@y".
+				// Repeated names produce repeated entries.
 				int pos = commandText.IndexOf("@");
 				if (pos > -1)
 				{
 					commandText = commandText.Substring(pos);
+					// "@@" starts a server variable such as @@IDENTITY, not a parameter.
+					if (commandText.StartsWith("@@"))
+					{
+						commandText = commandText.Substring(2);
+						continue;
+					}
 					
-					// Starting at 2 makes every name at least "@" plus one character. If no
-					// terminator is found the loop falls through and the same "@" is found again.
+					// Starting at 2 makes every name at least "@" plus one character.
 					for (int i = 2; i < commandText.Length; i++)
 					{
-						if (commandText.Substring(i, 1) == " "
+						if (char.IsWhiteSpace(commandText, i)
 							|| commandText.Substring(i, 1) == "," 
+							|| commandText.Substring(i, 1) == ";" 
 							|| commandText.Substring(i, 1) == ")" 
 							|| commandText.Substring(i, 1) ==  string.Empty)
 						{

@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.Odbc;
 using System.Data.SqlClient;
 using System.IO;
+using System.Threading.Tasks;
 using Grove.Sql;
 using Grove.Util;
 using Xunit;
@@ -154,7 +155,8 @@ namespace Program.Tests
         [Fact]
         public void Transaction_CommitKeeps_RollbackDrops()
         {
-            DbSqlEntryCollection entries = new DbSqlEntryCollection(WithParameters(new DbSqlEntry("rename", "UPDATE Customers SET Name = ? WHERE Id = ?"), "Zed", 1));
+            DbSqlEntryCollection entries = new DbSqlEntryCollection(WithParameters(new DbSqlEntry("rename", "UPDATE Customers SET Name = ? WHERE Id = ?"), "Zed", 1),
+                WithParameters(new DbSqlEntry("rename2", "UPDATE Customers SET Name = ? WHERE Id = ?"), "Yan", 2));
             using (TestDb db = new TestDb(connectionString, entries))
             {
                 db.BeginTransaction();
@@ -168,8 +170,12 @@ namespace Program.Tests
                 db.BeginTransaction(IsolationLevel.Serializable);
                 db.execUpdate("rename");
                 db.Commit();
+                db.BeginTransaction();
+                db.execUpdate("rename2");
+                db.Rollback();
             }
             Assert.Equal("Zed", NameOf(1));
+            Assert.Equal("C2", NameOf(2));
         }
 
         [Fact]
@@ -225,7 +231,17 @@ namespace Program.Tests
 
                 Assert.Equal(1, db.execUpdate("rename"));
                 Assert.Equal("Zed", db.execScalar("name"));
+                Assert.Equal(5, Convert.ToInt32(db.execScalar("count")));
+                Assert.Empty(dbOperator.Parameters);
                 Assert.Throws<NotSupportedException>(delegate { db.execQuery("name", (object)3); });
+            }
+
+            IDbOperator sql = DbOperatorFactory.GetDbOperator(ClosedSqlServer);
+            using (TestDb db = new TestDb(sql, new DbSqlEntryCollection(new DbSqlEntry("byId", "SELECT Name FROM Customers WHERE Id = @id"))))
+            {
+                Assert.Throws<DataException>(delegate { db.execQuery("byId", (object)3); });
+                Assert.Throws<DataException>(delegate { db.execQuery("byId"); });
+                Assert.Empty(sql.Parameters);
             }
         }
 
@@ -239,8 +255,16 @@ namespace Program.Tests
             Assert.Equal("@b", ((SqlParameter)first[1]).ParameterName);
             Assert.Equal(DBNull.Value, ((SqlParameter)first[1]).Value);
             Assert.Equal("x", ((SqlParameter)first[2]).Value);
-            Assert.Same(first[0], cache.GetParameters(text, new object[] { 2, 3, 4 })[0]);
+            ArrayList second = cache.GetParameters(text, new object[] { 2, 3, 4 });
+            Assert.Equal("@a", ((SqlParameter)second[0]).ParameterName);
+            Assert.Equal(1, ((SqlParameter)first[0]).Value);
             Assert.Throws<ArgumentOutOfRangeException>(delegate { cache.GetParameters(text, new object[] { 1 }); });
+
+            ArrayList lines = cache.GetParameters("UPDATE T SET a=@a\r\nWHERE b=@b\tAND c=@c;SELECT @@ROWCOUNT", new object[3]);
+            Assert.Equal("@a", ((SqlParameter)lines[0]).ParameterName);
+            Assert.Equal("@b", ((SqlParameter)lines[1]).ParameterName);
+            Assert.Equal("@c", ((SqlParameter)lines[2]).ParameterName);
+            Assert.True(Task.Run(delegate { cache.GetParameters("SELECT @", new object[0]); }).Wait(5000));
 
             ArrayList named = cache.GetParameters(new string[] { "@x", "@y" }, new object[] { 1, null });
             Assert.Equal("@y", ((SqlParameter)named[1]).ParameterName);

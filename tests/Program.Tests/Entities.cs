@@ -104,12 +104,20 @@ namespace Program.Tests
     public class Untabled
     {
         private int id;
+        private string idCard;
 
         [DataField("Id")]
         public int Id
         {
             get { return id; }
             set { id = value; }
+        }
+
+        [DataField("CardNo")]
+        public string IdCard
+        {
+            get { return idCard; }
+            set { idCard = value; }
         }
     }
 }

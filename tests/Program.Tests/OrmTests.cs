@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Data.SqlTypes;
+using System.Threading;
 using Grove.ORM;
 using Xunit;
 
@@ -113,12 +114,46 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void QueryStrings_FirstAskedFromManyThreadsAtOnce()
+        {
+            for (int round = 0; round < 200; round++)
+            {
+                QueryParser.GetQueryCache().Clear();
+                ArrayList failures = ArrayList.Synchronized(new ArrayList());
+                Barrier barrier = new Barrier(8);
+                Thread[] threads = new Thread[8];
+                for (int i = 0; i < threads.Length; i++)
+                {
+                    Type type = i % 2 == 0 ? typeof(Customer) : typeof(CustomerOrder);
+                    threads[i] = new Thread(delegate()
+                    {
+                        barrier.SignalAndWait();
+                        try
+                        {
+                            new QueryParser(type).GetQueryString(type, null);
+                        }
+                        catch (Exception e)
+                        {
+                            failures.Add(e);
+                        }
+                    });
+                    threads[i].Start();
+                }
+                foreach (Thread thread in threads)
+                    thread.Join();
+                Assert.Empty(failures);
+            }
+        }
+
+        [Fact]
         public void Filter_PropertiesAndOperatorsBecomeSql_QuotedTextStays()
         {
             Assert.Equal("[CompanyName] = 'this.Name && x' AND [City] <> 'Paris' OR [CustomerID] = 3",
                 FilterParser.ConvertPropertyToColumn(typeof(Customer), "this.Name == 'this.Name && x' && Customer.City != 'Paris' || this.Id == 3"));
             Assert.Equal("[Customers].[CompanyName] = [O].[Amount]",
                 FilterParser.ConvertPropertyToColumn(typeof(CustomerOrder), "this.Name == CustomerOrder.Amount"));
+            Assert.Equal("[CardNo] = [Id]", FilterParser.ConvertPropertyToColumn(typeof(Untabled), "this.IdCard == this.Id"));
+            Assert.Equal("[CardNo] = 'x' AND [Id] = 1", FilterParser.ConvertPropertyToColumn(typeof(Untabled), "Untabled.IdCard == 'x' && this.Id == 1"));
         }
 
         [Fact]
@@ -136,6 +171,11 @@ namespace Program.Tests
             types.Add(typeof(OrderLine));
             Assert.Equal("this.City == 'Oslo' &&  this.Id NOT IN (SELECT [CustomerID] FROM [OrderLines]  WHERE [Amount] > 100)",
                 FilterParser.EnsureFilterAvailable("this.City == 'Oslo' && !OrderLine.CustomerId.Contains(this.Id)", coll, types, parser));
+
+            Assert.Equal("7 IN (SELECT [CustomerID] FROM [OrderLines]  WHERE [Amount] > 100)",
+                FilterParser.EnsureFilterAvailable2("OrderLine.CustomerId.Contains(7)", subsets, parser));
+            Assert.Equal("7 IN (SELECT [CustomerID] FROM [OrderLines]  WHERE [Amount] > 100) && (this.Id == 1)",
+                FilterParser.EnsureFilterAvailable("OrderLine.CustomerId.Contains(7) && (this.Id == 1)", coll, types, parser));
         }
 
         [Fact]
