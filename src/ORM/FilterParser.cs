@@ -215,16 +215,10 @@ namespace Grove.ORM
                     else
                         col = SqlEntityParser.ValidateSqlIdentifier(attr[0].ColumnName);
                     if (col != null && col != "")
-                        if (filter.IndexOf("'") > -1)
-                        {
-                            filter = ReplaceProperties(filter, prop, col);
-                            filter = ReplaceProperties(filter, prop2, col);
-                        }
-                        else
-                        {
-                            filter = ReplaceProperties(filter, prop, col);
-                            filter = ReplaceProperties(filter, prop2, col);
-                        }
+                    {
+                        filter = ReplaceProperties(filter, prop, col);
+                        filter = ReplaceProperties(filter, prop2, col);
+                    }
                 }
             }
 
