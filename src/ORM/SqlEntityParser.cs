@@ -8,7 +8,7 @@ using System.Text;
 namespace Grove.ORM
 {
     /// <summary>
-    /// clsSQLParser : Generate sqlstring from sqlparameterCombination 
+    /// SqlEntityParser : Generate sqlstring from sqlparameterCombination 
     /// All Sqlstring is generated Here.
     /// </summary>
     internal class SqlEntityParser
