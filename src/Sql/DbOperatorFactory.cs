@@ -16,7 +16,7 @@ namespace Grove.Sql
 			_connectionString = connectionString;
 		}
 
-		#region Use specified type System.Data.DbOperator  interface data provider factory
+		#region Use specified type Grove.Sql.IDbOperator interface data provider factory
 		/// <summary>
 		/// Falls back to connection-string sniffing for any type other than the three handled here.
 		/// </summary>
@@ -36,7 +36,7 @@ namespace Grove.Sql
 		}
 
 		/// <summary> 
-		/// Default create based on construct fact or implement the System.Data.DbOperator  interface data provider
+		/// Default create based on construct fact or implement the Grove.Sql.IDbOperator interface data provider
 		/// </summary>
 		/// <param name="connectionString"> Construct connect char string</param>
 		/// <returns> Return implement the IDbOperator  interface object </returns>

@@ -5,7 +5,7 @@ using System.Data;
 namespace Grove.Sql
 {
 	/// <summary>
-	/// abstract factory impliment interface System.Data.DbParameterCache
+	/// abstract factory impliment interface Grove.Sql.IDbParameterCache
 	/// </summary>
 	internal abstract class DbParameterCacheFactory : IDbParameterCache
 	{

@@ -26,7 +26,7 @@ namespace Grove.Sql
 
 		/// <summary>
 		/// Initializes a new instance of the 
-		/// System.Data.Common.DbSqlEntry class with the specified name and command text.
+		/// Grove.Sql.DbSqlEntry class with the specified name and command text.
 		/// </summary>
 		/// <param name="entryName">SQL entry name</param>
 		/// <param name="commandText">SQL command text</param>
@@ -38,7 +38,7 @@ namespace Grove.Sql
 
 		/// <summary>
 		/// Initializes a new instance of the 
-		/// System.Data.Common.DbSqlEntry class with the specified name and command type.
+		/// Grove.Sql.DbSqlEntry class with the specified name and command type.
 		/// </summary>
 		/// <param name="entryName">SQL entry name</param>
 		/// <param name="commandType">SqlCommandType</param>
@@ -49,7 +49,7 @@ namespace Grove.Sql
 
 		/// <summary>
 		/// Initializes a new instance of the 
-		/// System.Data.Common.DbSqlEntry class with the specified name , 
+		/// Grove.Sql.DbSqlEntry class with the specified name , 
 		/// storedprocedure name and parameter array list.
 		/// </summary>
 		/// <param name="entryName">SQL entry name</param>
@@ -68,7 +68,7 @@ namespace Grove.Sql
 
 		/// <summary>
 		/// Initializes a new instance of the 
-		/// System.Data.Common.DbSqlEntry class with the specified name,
+		/// Grove.Sql.DbSqlEntry class with the specified name,
 		///  command text and command type.
 		/// </summary>
 		/// <param name="entryName">SQL entry name</param>

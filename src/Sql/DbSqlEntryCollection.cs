@@ -4,7 +4,7 @@ using System.Collections.Specialized;
 namespace Grove.Sql
 {
 	/// <summary>
-	/// Represent the collection of the System.Data.Common.DbSqlEntry  object
+	/// Represent the collection of the Grove.Sql.DbSqlEntry  object
 	/// </summary>
 	public class DbSqlEntryCollection: NameObjectCollectionBase
 	{
@@ -37,11 +37,11 @@ namespace Grove.Sql
 		}
 		
 		/// <summary>
-		/// Adds the specified System.Data.Common.DbSqlEntry object to the collection 
+		/// Adds the specified Grove.Sql.DbSqlEntry object to the collection 
 		/// by using the specified key.
 		/// </summary>
 		/// <param name="sqlEntry">
-		/// An System.Data.Common.DbSqlEntry object that represent a 
+		/// An Grove.Sql.DbSqlEntry object that represent a 
 		/// SQL command entry to add
 		/// </param>
 		public void Add(DbSqlEntry sqlEntry)
@@ -68,7 +68,7 @@ namespace Grove.Sql
 		}
 
 		/// <summary>
-		/// Gets a System.Data.Common.DbSqlEntry object at a specified index
+		/// Gets a Grove.Sql.DbSqlEntry object at a specified index
 		/// </summary>
 		public DbSqlEntry this[int index]
 		{
@@ -79,7 +79,7 @@ namespace Grove.Sql
 		}
 	
 		/// <summary>
-		/// Gets a the System.Data.Common.DbSqlEntry specified by name
+		/// Gets a the Grove.Sql.DbSqlEntry specified by name
 		/// </summary>
 		public DbSqlEntry this[string name]
 		{
@@ -90,9 +90,9 @@ namespace Grove.Sql
 		}
 
 		/// <summary>
-		/// Returns System.Collections.Iterator instance in current instance
+		/// Returns System.Collections.IEnumerator instance in current instance
 		/// </summary>
-		/// <returns>System.Collections.Iterator instance </returns>
+		/// <returns>System.Collections.IEnumerator instance </returns>
 		public IEnumerator GetEnumerator() 
 		{
 			// Wraps the key enumerator so that Current yields entries instead of key strings.

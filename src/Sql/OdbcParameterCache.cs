@@ -6,7 +6,7 @@ using System.Data.Odbc;
 namespace Grove.Sql
 {
 	/// <summary>
-	/// Odbc database concrete factory impliment interface System.Data.DbParameterCache
+	/// Odbc database concrete factory impliment interface Grove.Sql.IDbParameterCache
 	/// </summary>
 	internal class OdbcParameterCache : DbParameterCacheFactory
 	{

@@ -7,7 +7,7 @@ using System.Data.OleDb;
 namespace Grove.Sql
 {
 	/// <summary>
-	/// OleDB database concrete factory impliment interface System.Data.DbParameterCache
+	/// OleDB database concrete factory impliment interface Grove.Sql.IDbParameterCache
 	/// </summary>
 	internal class OleDbParameterCache : DbParameterCacheFactory
 	{
