@@ -42,23 +42,23 @@ namespace Grove.ORM
         {
         }
 
-        public static string EnsureFilterAvailable2(string filter, ArrayList subsets, QueryParser parser)
+        public static string EnsureFilterAvailable(string filter, ArrayList subsets, QueryParser parser)
         {
             foreach (Subset subset in subsets)
             {
-                string subsetFilter = "";
+                string subsetProperty = "";
                 TypeInfo typeInfo = new TypeInfo(subset.Type);
                 foreach (ColumnInfo ci in typeInfo.Columns)
                 {
                     Type objType = subset.Type;
                     string originalSubsetFilter = subset.Filter;
 
-                    subsetFilter = objType.Name + "." + ci.PropertyName;
+                    subsetProperty = objType.Name + "." + ci.PropertyName;
 
                     int start = 0;
                     while (start >= 0 && start < filter.Length)
                     {
-                        string findstr = subsetFilter + ".Contains";
+                        string findstr = subsetProperty + ".Contains";
 
                         start = filter.IndexOf(findstr, start);
                         if (start < 0)
@@ -121,27 +121,27 @@ namespace Grove.ORM
             return filter;
         }
 
-        public static string EnsureFilterAvailable(string Filter, ArrayList _coll, ArrayList collTypes, QueryParser parser)
+        public static string EnsureFilterAvailable(string filter, ArrayList coll, ArrayList collTypes, QueryParser parser)
         {
-            for (int k = 0; k < _coll.Count; k++)
+            for (int k = 0; k < coll.Count; k++)
             {
-                string str = _coll[k].ToString();
+                string str = coll[k].ToString();
                 int index = str.IndexOf(",");
-                string filter = null;
+                string subsetFilter = null;
                 if (index >= 3)
                 {
-                    filter = str.Substring(index + 1);
+                    subsetFilter = str.Substring(index + 1);
                     str = str.Substring(0, index);
                 }
                 Type objType = (Type)collTypes[k];
                 string[] splits = str.Split(new char[] { '.' }, 2);
 
                 int start = 0;
-                while (start >= 0 && start < Filter.Length)
+                while (start >= 0 && start < filter.Length)
                 {
                     string findstr = str + ".Contains";
 
-                    start = Filter.IndexOf(findstr, start);
+                    start = filter.IndexOf(findstr, start);
                     if (start < 0)
                         break;
                     string sql = "";
@@ -153,9 +153,9 @@ namespace Grove.ORM
 
                     int s = start;
                     int count = 0;
-                    while (s >= 0 && s < Filter.Length)
+                    while (s >= 0 && s < filter.Length)
                     {
-                        s = Filter.IndexOf("'", s);
+                        s = filter.IndexOf("'", s);
                         if (s < 0)
                             break;
 
@@ -167,36 +167,36 @@ namespace Grove.ORM
                     {
                         bool haveNot = true;
 
-                        if ((start - findstr.Length) > 0 && Filter.Substring(start - findstr.Length - 1, 1) == "!")
+                        if ((start - findstr.Length) > 0 && filter.Substring(start - findstr.Length - 1, 1) == "!")
                         {
                             haveNot = false;
-                            Filter = Filter.Remove(start - findstr.Length - 1, 1);
-                            Filter = Filter.Insert(start - findstr.Length - 1, " ");
+                            filter = filter.Remove(start - findstr.Length - 1, 1);
+                            filter = filter.Insert(start - findstr.Length - 1, " ");
                         }
 
-                        if (Filter.Substring(start, 1) == "(")
+                        if (filter.Substring(start, 1) == "(")
                         {
-                            int end = Filter.IndexOf(")", start + 1);
+                            int end = filter.IndexOf(")", start + 1);
                             if (end >= 0)
                             {
-                                string key = Filter.Substring(start + 1, end - start - 1);
-                                Filter = Filter.Remove(start - findstr.Length, end - (start - findstr.Length) + 1);
+                                string key = filter.Substring(start + 1, end - start - 1);
+                                filter = filter.Remove(start - findstr.Length, end - (start - findstr.Length) + 1);
                                 sql = " IN (" + sql + ")";
                                 if (!haveNot)
                                     sql = sql.Insert(0, " NOT");
                                 //assemble filter 
-                                if (filter != null && filter != "")
+                                if (subsetFilter != null && subsetFilter != "")
                                 {
-                                    filter = ConvertPropertyToColumn(objType, filter);
-                                    sql = sql.Insert(sql.Length - 1, " WHERE " + filter);
+                                    subsetFilter = ConvertPropertyToColumn(objType, subsetFilter);
+                                    sql = sql.Insert(sql.Length - 1, " WHERE " + subsetFilter);
                                 }
-                                Filter = Filter.Insert(start - findstr.Length, key + sql);
+                                filter = filter.Insert(start - findstr.Length, key + sql);
                             }
                         }
                     }
                 }
             }
-            return Filter;
+            return filter;
         }
 
         public static string ConvertPropertyToColumn(Type objType, string filter)

@@ -380,7 +380,7 @@ namespace Grove.ORM
         {
             RelationTableAttribute[] relaAttr = (RelationTableAttribute[])objType.GetCustomAttributes(typeof(RelationTableAttribute), true);
 
-            string filter = "";
+            string queryString = "";
             string key;
             string p;
             if (property != null)
@@ -390,16 +390,16 @@ namespace Grove.ORM
             key = "RelationTableQuery:" + CandidateKeys + Candidates.Count + ":" + Coll.Count + ":" + Distinction + ":" + objType + ":(" + p + ")";
             if (!QueryCache.ContainsKey(key))
                 QueryCache[key] = GetRelationBaseSQLString(objType, property);
-            filter = (string)QueryCache[key];
+            queryString = (string)QueryCache[key];
 
-            return filter;
+            return queryString;
         }
 
         public string GetSingleQueryString(Type objType, string property)
         {
             DataTableAttribute[] dataAttr = (DataTableAttribute[])objType.GetCustomAttributes(typeof(DataTableAttribute), true);
 
-            string filter = "";
+            string queryString = "";
             string key;
             string p;
             if (property != null)
@@ -409,9 +409,9 @@ namespace Grove.ORM
             key = "DataTableQuery:" + CandidateKeys + Candidates.Count + ":" + Coll.Count + ":" + Distinction + ":" + objType + ":(" + p + ")";
             if (!QueryCache.ContainsKey(key))
                 QueryCache[key] = GetSingleBaseSQLString(objType, property);
-            filter = (string)QueryCache[key];
+            queryString = (string)QueryCache[key];
 
-            return filter;
+            return queryString;
         }
 
         public string GetQueryString(Type objType, string property)

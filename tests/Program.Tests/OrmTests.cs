@@ -163,7 +163,7 @@ namespace Program.Tests
             ArrayList subsets = new ArrayList();
             subsets.Add(new Subset(typeof(OrderLine), "this.Amount > 100"));
             Assert.Equal("this.Id IN (SELECT [CustomerID] FROM [OrderLines]  WHERE [Amount] > 100)",
-                FilterParser.EnsureFilterAvailable2("OrderLine.CustomerId.Contains(this.Id)", subsets, parser));
+                FilterParser.EnsureFilterAvailable("OrderLine.CustomerId.Contains(this.Id)", subsets, parser));
 
             ArrayList coll = new ArrayList();
             coll.Add("OrderLine.CustomerId,this.Amount > 100");
@@ -173,7 +173,7 @@ namespace Program.Tests
                 FilterParser.EnsureFilterAvailable("this.City == 'Oslo' && !OrderLine.CustomerId.Contains(this.Id)", coll, types, parser));
 
             Assert.Equal("7 IN (SELECT [CustomerID] FROM [OrderLines]  WHERE [Amount] > 100)",
-                FilterParser.EnsureFilterAvailable2("OrderLine.CustomerId.Contains(7)", subsets, parser));
+                FilterParser.EnsureFilterAvailable("OrderLine.CustomerId.Contains(7)", subsets, parser));
             Assert.Equal("7 IN (SELECT [CustomerID] FROM [OrderLines]  WHERE [Amount] > 100) && (this.Id == 1)",
                 FilterParser.EnsureFilterAvailable("OrderLine.CustomerId.Contains(7) && (this.Id == 1)", coll, types, parser));
         }
