@@ -35,15 +35,15 @@ namespace Grove.Sql
 				cmd.Transaction = (OdbcTransaction)_tran;
 			if(Parameters.Count>0)
 			{
-				OdbcParameter SqlP;
+				OdbcParameter OdbcP;
 				// Each parameter is rebuilt as an ODBC parameter carrying name, value, direction
 				// and DbType; size, precision and scale are not copied.
 				foreach(IDataParameter param in Parameters)
 				{
-					SqlP=new OdbcParameter(param.ParameterName, param.Value);
-					SqlP.Direction=param.Direction;
-					SqlP.DbType=param.DbType;
-					cmd.Parameters.Add(SqlP);
+					OdbcP=new OdbcParameter(param.ParameterName, param.Value);
+					OdbcP.Direction=param.Direction;
+					OdbcP.DbType=param.DbType;
+					cmd.Parameters.Add(OdbcP);
 				}
 			}
 			return cmd;
