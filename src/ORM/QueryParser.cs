@@ -378,8 +378,6 @@ namespace Grove.ORM
 
         public string GetRelationQueryString(Type objType, string property)
         {
-            RelationTableAttribute[] relaAttr = (RelationTableAttribute[])objType.GetCustomAttributes(typeof(RelationTableAttribute), true);
-
             string queryString = "";
             string key;
             string p;
@@ -397,8 +395,6 @@ namespace Grove.ORM
 
         public string GetSingleQueryString(Type objType, string property)
         {
-            DataTableAttribute[] dataAttr = (DataTableAttribute[])objType.GetCustomAttributes(typeof(DataTableAttribute), true);
-
             string queryString = "";
             string key;
             string p;

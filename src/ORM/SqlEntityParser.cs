@@ -110,7 +110,6 @@ namespace Grove.ORM
         {
             ArrayList parameters = new ArrayList();
             StringBuilder sqlString = new StringBuilder();
-            StringBuilder sqlValueParameter = new StringBuilder(" VALUES ");
 
             sqlString.AppendFormat("{0}{1}{2}", "UPDATE ", ValidateSqlIdentifier(typeInfo.DataSource), " SET ");
 
@@ -158,7 +157,6 @@ namespace Grove.ORM
         {
             ArrayList parameters = new ArrayList();
             StringBuilder sqlString = new StringBuilder();
-            StringBuilder sqlValueParameter = new StringBuilder(" VALUES ");   
 
             sqlString.AppendFormat("{0}{1}{2}", "UPDATE ", ValidateSqlIdentifier(typeInfo.DataSource), " SET ");
 
@@ -194,7 +192,6 @@ namespace Grove.ORM
         public static SQLCommand BuildCustomUpdateCommand(TypeInfo typeInfo, string[] properties)
         {      
             StringBuilder sqlString = new StringBuilder();
-            StringBuilder sqlValueParameter = new StringBuilder(" VALUES ");
             sqlString.AppendFormat("{0}{1}{2}", "UPDATE ", ValidateSqlIdentifier(typeInfo.DataSource), " SET ");
 
             StringBuilder sqlWhere = new StringBuilder(" WHERE ");

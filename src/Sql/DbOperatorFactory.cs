@@ -238,10 +238,10 @@ namespace Grove.Sql
 			{
 				if(_tran != null) 
 				{
-					((IDisposable)_tran).Dispose();
+					_tran.Dispose();
 					_tran = null;
 				}
-				((IDisposable)_connection).Dispose();
+				_connection.Dispose();
 				_connection = null;
 			}
 		}
